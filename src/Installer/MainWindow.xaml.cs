@@ -197,7 +197,7 @@ namespace ZalroNex.Installer
             }
         }
 
-        private async Task DownloadFileAsync(string url, string destPath)
+        private async Task DownloadFileAsync(string url, string destPath, string? statusMessage = null, int progressStart = 10, int progressSpan = 70)
         {
             using (var client = new HttpClient())
             using (var response = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))
@@ -247,8 +247,8 @@ namespace ZalroNex.Installer
                                     }
 
                                     double percentDouble = (double)totalRead / totalBytes.Value;
-                                    int progress = 10 + (int)(percentDouble * 70);
-                                    UpdateStatus(GetStr("Завантаження файлів лаунчера...", "Скачивание файлов лаунчера...", "Downloading launcher files..."), progress, detail);
+                                    int progress = progressStart + (int)(percentDouble * progressSpan);
+                                    UpdateStatus(statusMessage ?? GetStr("Завантаження файлів лаунчера...", "Скачивание файлов лаунчера...", "Downloading launcher files..."), progress, detail);
 
                                     lastReportTime = currentTime;
                                     lastReportBytes = totalRead;
@@ -260,7 +260,7 @@ namespace ZalroNex.Installer
             }
         }
 
-        private async Task ExtractZipAsync(string zipPath, string destDir)
+        private async Task ExtractZipAsync(string zipPath, string destDir, int progressStart = 80, int progressSpan = 15)
         {
             await Task.Run(() =>
             {
@@ -286,7 +286,7 @@ namespace ZalroNex.Installer
                         // Update UI status for each file
                         if (currentEntry % 10 == 0 || currentEntry == totalEntries)
                         {
-                            int fileProgress = 80 + (int)(((double)currentEntry / totalEntries) * 15);
+                            int fileProgress = progressStart + (int)(((double)currentEntry / totalEntries) * progressSpan);
                             UpdateStatus(extractingMsg, fileProgress, zipFileName);
                         }
 
@@ -437,16 +437,17 @@ namespace ZalroNex.Installer
 
         private async Task DownloadAndExtractAssetAsync(string serverId, string fileType, string url, string version, string serverRoot)
         {
-            UpdateStatus(GetStr($"Завантаження {fileType} для {serverId}...", $"Скачивание {fileType} для {serverId}...", $"Downloading {fileType} for {serverId}..."), 97, $"Downloading {url}");
+            string downloadMsg = GetStr($"Завантаження {fileType} для {serverId}...", $"Скачивание {fileType} для {serverId}...", $"Downloading {fileType} for {serverId}...");
+            UpdateStatus(downloadMsg, 97, $"Downloading {url}");
             string tempZip = Path.Combine(Path.GetTempPath(), $"{serverId}_{fileType}.zip");
             try
             {
-                await DownloadFileAsync(url, tempZip);
+                await DownloadFileAsync(url, tempZip, downloadMsg, 97, 0);
 
                 string destDir = Path.Combine(serverRoot, fileType);
                 if (!Directory.Exists(destDir)) Directory.CreateDirectory(destDir);
 
-                await ExtractZipAsync(tempZip, destDir);
+                await ExtractZipAsync(tempZip, destDir, 97, 0);
 
                 Managers.VersionManager.Instance.SetVersion(serverId, fileType, version);
             }
