@@ -165,7 +165,7 @@ namespace ZalroNex.Installer
                     UpdateStatus(GetStr("Створення ярлика...", "Создание ярлыка...", "Creating shortcut..."), 95);
                     CreateShortcut();
 
-                    // 3. Save language settings
+                    // Save language settings
                     try
                     {
                         string setFileForSettings = Path.Combine(_targetDir, "settings.json");
@@ -173,7 +173,7 @@ namespace ZalroNex.Installer
                     }
                     catch { }
 
-                    // 4. Fetch and download server assets (mods, configs, resourcepacks)
+                    // Fetch and download server assets (mods, configs, resourcepacks)
                     UpdateStatus(GetStr("Завантаження файлів сервера...", "Скачивание файлов сервера...", "Fetching server assets..."), 96);
                     await FetchServerAssetsAsync();
 
