@@ -168,8 +168,7 @@ namespace ZalroNex.Installer
                     // Save language settings
                     try
                     {
-                        string setFileForSettings = Path.Combine(_targetDir, "settings.json");
-                        File.WriteAllText(setFileForSettings, $"{{\"Language\":\"{_langCode}\"}}");
+                        File.WriteAllText(Path.Combine(_targetDir, "settings.json"), $"{{\"Language\":\"{_langCode}\"}}");
                     }
                     catch { }
 
@@ -246,8 +245,7 @@ namespace ZalroNex.Installer
                                         detail += $"  -  {(int)eta.TotalSeconds}s remaining";
                                     }
 
-                                    double percentDouble = (double)totalRead / totalBytes.Value;
-                                    int progress = progressStart + (int)(percentDouble * progressSpan);
+                                    int progress = progressStart + (int)((double)totalRead / totalBytes.Value * progressSpan);
                                     UpdateStatus(statusMessage ?? GetStr("Завантаження файлів лаунчера...", "Скачивание файлов лаунчера...", "Downloading launcher files..."), progress, detail);
 
                                     lastReportTime = currentTime;
